@@ -65,8 +65,8 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
         public void SetPrinterMode(int mode)
         {
-            if (mode != (int)BizPrinter.PrinterMode.Thermal &&
-                mode != (int)BizPrinter.PrinterMode.TSE)
+            if (mode != (int)BizPrinter.PrinterMode.TICKET &&
+                mode != (int)BizPrinter.PrinterMode.LABLE)
             {
                 return;
             }
@@ -79,12 +79,12 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
         public void SetPaperType(int paperType)
         {
-            if (paperType != (int)BizPrinter.PaperType.RollPaper &&
-                paperType != (int)BizPrinter.PaperType.PortionTicket &&
-                paperType != (int)BizPrinter.PaperType.prtPeeledDownLabel &&
-                paperType != (int)BizPrinter.PaperType.prtStrippedlabel &&
-                paperType != (int)BizPrinter.PaperType.prtTapePaper &&
-                paperType != (int)BizPrinter.PaperType.prtTension)
+            if (paperType != (int)BizPrinter.PaperType.LEGACY &&
+                paperType != (int)BizPrinter.PaperType.TICKET &&
+                paperType != (int)BizPrinter.PaperType.LABEL &&
+                paperType != (int)BizPrinter.PaperType.LINERLESS &&
+                paperType != (int)BizPrinter.PaperType.LINERLESS_BLACKMARK_BOTTOM &&
+                paperType != (int)BizPrinter.PaperType.LINERLESS_BLACKMARK_TOP)
             {
                 return;
             }
