@@ -95,10 +95,9 @@ namespace Ixnenor.NORMELOR.MilaTor
         private bool isPrinting = false;
 
         /// <summary>
-        /// Unlike the public constructor, this one neither attaches nor starts the background
-        /// worker, and logging starts enabled.
+        /// Starts the print loop through the public constructor, then logging starts enabled.
         /// </summary>
-        private BizPrinter()
+        private BizPrinter() : this(PRINTER_NAME)
         {
             _sysInfo = "";
             PRINTER = PRINTER_NAME;
@@ -147,9 +146,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 
             printerBW.DoWork += PrinterBW_DoWork;
             printerBW.RunWorkerCompleted += PrinterBW_RunWorkerCompleted;
-            // Only an instance named PRINTER_NAME starts the print loop. For any other name,
-            // tickets added with BeginPrint or KHPrintText stay in printList.
-            if (printerName == PRINTER_NAME && !printerBW.IsBusy)
+            // Every instance starts its own print loop, which prints its printList on its device.
+            if (!printerBW.IsBusy)
             {
                 printerBW.RunWorkerAsync();
             }
