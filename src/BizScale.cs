@@ -239,9 +239,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 _scale = new POS.Devices.OPOSScaleClass();
                 _lastRes = _scale.Open(DEVICE_NAME);
                 _sysInfo = _sysInfo + "Open Scale:" + _scale.ResultCode.ToString() + "\n";
-                // start minus now gives a negative or zero number of seconds, e.g. -0.8 for an
-                // open that took 0.8 s.
-                _sysInfo = _sysInfo + "Open Scale time:" + (start - DateTime.Now).TotalSeconds.ToString() + "\n";
+                _sysInfo = _sysInfo + "Open Scale time:" + (DateTime.Now - start).TotalSeconds.ToString() + "\n";
                 if (_scale.ResultCode != 0)
                 {
                     if (_logEnable)
@@ -297,9 +295,6 @@ namespace Ixnenor.NORMELOR.MilaTor
 
         public int SetPriceCalculationMode(int priceCalMode)
         {
-            // The argument is overwritten with 1, so whatever the caller passes, mode 1 is what
-            // gets sent and the range check always passes.
-            priceCalMode = 1;
             try
             {
                 int Timeout = 3000;

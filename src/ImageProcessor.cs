@@ -24,10 +24,10 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// <param name="quality">图片质量</param>
         public static void CutForCustom(string fromFile, string fileSaveUrl, int maxWidth, int maxHeight, int quality)
         {
-            // The stream is never disposed here, so the file stays open until the stream is
-            // finalized.
-            System.IO.FileStream fs = new System.IO.FileStream(fromFile, System.IO.FileMode.Open);
-            CutForCustom(fs, fileSaveUrl, maxWidth, maxHeight, quality);
+            using (System.IO.FileStream fs = new System.IO.FileStream(fromFile, System.IO.FileMode.Open))
+            {
+                CutForCustom(fs, fileSaveUrl, maxWidth, maxHeight, quality);
+            }
         }
 
         public static void CutForCustom(System.IO.Stream fromFile, string fileSaveUrl, int maxWidth, int maxHeight, int quality)
@@ -110,11 +110,10 @@ namespace Ixnenor.NORMELOR.MilaTor
 
                     ImageCodecInfo[] codecInfos = ImageCodecInfo.GetImageEncoders();
                     ImageCodecInfo iciinfo = null;
-                    // No break, so the last matching encoder wins, and it may not be JPEG; if none
-                    // matches, iciinfo stays null.
+                    // The JPEG encoder, as in the other branches; if none matches, iciinfo stays null.
                     foreach (ImageCodecInfo info in codecInfos)
                     {
-                        if (info.MimeType == "image/jpeg" || info.MimeType == "image/bmp" || info.MimeType == "image/png" || info.MimeType == "image/gif")
+                        if (info.MimeType == "image/jpeg")
                         {
                             iciinfo = info;
                         }

@@ -102,5 +102,17 @@ namespace MilaTor.Tests
             Assert.Equal(0, scale.GetTare());
             Assert.Equal(0, scale.GetCurrentWeight());
         }
+
+        [Fact]
+        public void TakesScaleSettings()
+        {
+            Scale(0);
+            BizScale scale = BizScale.GetInstance();
+            Assert.Equal(0, scale.SetPriceCalculationMode(BizScale.SCAL_PCM_SELF_SERVICE));
+            Assert.Equal(BizScale.PARAMETER_ERROR, scale.SetPriceCalculationMode(7));
+            Assert.Equal(2, scale.GetCurrentWeightUnit());
+            scale.ZeroValid = true;
+            Assert.True(scale.ZeroValid);
+        }
     }
 }
