@@ -67,7 +67,8 @@ namespace MilaTor.Tests
         {
             BizOposPrinter printer = Printer();
             int since = OPOSPOSPrinter.Journal.Length;
-            printer.PrintText("Brezel 1,02");
+            printer.PrePrintText("Brezel 1,02", 42);
+            printer.BeginPrint();
             int oneLine = Height(WaitFor(since, "IxnenorPOSPrinter1 bitmap"));
 
             since = OPOSPOSPrinter.Journal.Length;
@@ -186,6 +187,9 @@ namespace MilaTor.Tests
             BizPrinter.GetInstance().CheckHealth();
             Assert.Equal(0, printer.GetLastResult());
             Assert.Equal("", printer.ErrorString());
+            BizPrinter.GetInstance().PrintNormal("Kundenbeleg");
+            BizPrinter.GetInstance().PrintRecLineChars(1, 42);
+            Assert.Equal(0, printer.GetResultCode());
 
             printer.Close();
             Assert.Equal(0, printer.GetLastResult());
