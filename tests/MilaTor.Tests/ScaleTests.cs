@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Ixnenor.NORMELOR.MilaTor;
 using POS.Devices;
 using Xunit;
@@ -18,6 +20,8 @@ namespace MilaTor.Tests
         public void WeighsTheGoodsOnTheScale()
         {
             BizOposScale scale = Scale(475);
+            string openTime = Regex.Matches(BizScale.GetInstance().SysInfo, @"Open Scale time:(\S+)").Cast<Match>().Last().Groups[1].Value;
+            Assert.True(double.Parse(openTime) >= 0, openTime);
             scale.SetPrice(12.99);
             Assert.Equal(475, scale.ReadWeight());
             Assert.Equal(475, scale.LiveWeight());
