@@ -131,10 +131,14 @@ namespace Ixnenor.NORMELOR.MilaTor
                     m_logFileName = string.Format("{0}{1}{2}.{3}", m_logPath, logFile, sFileName, m_logFileExtName);
                     sw = new StreamWriter(m_logFileName, true, m_logFileEncoding);
 
-                    // When WriteLogTime is false, nothing is written at all, only an empty append.
+                    // When WriteLogTime is false, the message is written without the time stamp.
                     if (m_writeLogTime)
                     {
                         sw.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss: ") + msg);
+                    }
+                    else
+                    {
+                        sw.WriteLine(msg);
                     }
                     sw.Close();
                 }

@@ -21,6 +21,10 @@ namespace MilaTor.Tests
             LogManager.GetInstance().WriteLog("Trial", "first");
             LogManager.GetInstance().WriteLog("Trial", "second");
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d: second$", LastLine("Trial"));
+            LogManager.GetInstance().WriteLogTime = false;
+            LogManager.GetInstance().WriteLog("Trial", "third");
+            LogManager.GetInstance().WriteLogTime = true;
+            Assert.Equal("third", LastLine("Trial"));
 
             OPOSScaleClass.Platter = 0;
             BizOposScale scale = new BizOposScale();
