@@ -124,12 +124,16 @@ namespace Ixnenor.NORMELOR.MilaTor
                 return;
             }
             printingTicket = printList[0];
-            // An entry is removed only after ProcessPrint returns. If its text is empty or the
-            // last device result is nonzero, it stays at the head of the queue and is checked
-            // again on the next pass.
+            // An entry is removed after ProcessPrint returns. An empty entry is removed without
+            // printing. If the last device result is nonzero, the entry stays at the head of the
+            // queue and is checked again on the next pass.
             if (printingTicket.MyPrintText != "" & _lastRes == 0)
             {
                 ProcessPrint(printingTicket.MyPrintText, printingTicket.MyPrintAligment);
+                printList.RemoveAt(0);
+            }
+            else if (printingTicket.MyPrintText == "")
+            {
                 printList.RemoveAt(0);
             }
         }
@@ -612,10 +616,10 @@ namespace Ixnenor.NORMELOR.MilaTor
                 }
                 Font f = new Font("宋体", 18);
                 aPrintBitmaps[i] = TextToBitmap(strtoPrint, f, Rectangle.Empty, Color.Black, Color.White);
-                // Each image is saved as print0.jpg, print1.jpg and so on in the current directory
-                // before PrintBitmap reads it back. The same names are overwritten for every
-                // ticket.
-                string strFilePath = Environment.CurrentDirectory + "\\print" + i.ToString() + ".jpg";
+                // Each image is saved as print<PRINTER>_0.jpg, print<PRINTER>_1.jpg and so on in
+                // the current directory before PrintBitmap reads it back. Each printer overwrites
+                // its own names for every ticket.
+                string strFilePath = Environment.CurrentDirectory + "\\print" + PRINTER + "_" + i.ToString() + ".jpg";
                 aPrintBitmaps[i].Save(strFilePath);
                 PrintBitmap(strFilePath, TicketAligment);
                 strtoPrint = "";
@@ -701,9 +705,9 @@ namespace Ixnenor.NORMELOR.MilaTor
                 if (File.Exists(filePath))
                 {
                     // The image is re-encoded through System.Drawing into a file under
-                    // C:\ProgramData named after iTMP. iTMP stays 0 in this class, so every call
-                    // overwrites the same file.
-                    string strFilePath = @"C:\ProgramData\" + iTMP + ".jpg";
+                    // C:\ProgramData named after PRINTER and iTMP. iTMP stays 0 in this class, so
+                    // every call overwrites the same file of this printer.
+                    string strFilePath = @"C:\ProgramData\" + PRINTER + "_" + iTMP + ".jpg";
                     using (Bitmap aFileBitmap = new Bitmap(filePath))
                     {
                         aFileBitmap.Save(strFilePath);

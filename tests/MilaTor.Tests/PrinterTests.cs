@@ -45,6 +45,11 @@ namespace MilaTor.Tests
             return int.Parse(bitmapEntry.Split(' ')[2].Split('x')[1]);
         }
 
+        static int Width(string bitmapEntry)
+        {
+            return int.Parse(bitmapEntry.Split(' ')[2].Split('x')[0]);
+        }
+
         static string Picture(int width, int height)
         {
             string file = Path.Combine(Path.GetTempPath(), "milator" + width + "x" + height + ".bmp");
@@ -67,6 +72,7 @@ namespace MilaTor.Tests
         {
             BizOposPrinter printer = Printer();
             int since = OPOSPOSPrinter.Journal.Length;
+            printer.BeginPrint();
             printer.PrePrintText("Brezel 1,02", 42);
             printer.BeginPrint();
             int oneLine = Height(WaitFor(since, "IxnenorPOSPrinter1 bitmap"));
@@ -200,11 +206,24 @@ namespace MilaTor.Tests
         public void EachOfTwoPrintersPrintsItsOwnTickets()
         {
             BizDualPrinter dual = BizDualPrinter.GetInstance();
+            dual.Printer1.Initialize();
             dual.Printer2.Initialize();
             int since = OPOSPOSPrinter.Journal.Length;
-            dual.Printer2.PrintText("Kasse 2", 42);
-            WaitFor(since, "IxnenorPOSPrinter2 bitmap");
-            Assert.DoesNotContain(Since(since), e => e.StartsWith("IxnenorPOSPrinter1"));
+            for (int k = 0; k < 3; k++)
+            {
+                dual.Printer1.PrintText("1", 42);
+                dual.Printer2.PrintText("Kasse zwei, ein langer Bon " + k, 42);
+            }
+            Stopwatch watch = Stopwatch.StartNew();
+            while (Since(since).Count(e => e.Contains(" bitmap ")) < 6 && watch.ElapsedMilliseconds < 15000)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            int[] widths1 = Since(since).Where(e => e.StartsWith("IxnenorPOSPrinter1 bitmap")).Select(Width).ToArray();
+            int[] widths2 = Since(since).Where(e => e.StartsWith("IxnenorPOSPrinter2 bitmap")).Select(Width).ToArray();
+            Assert.Equal(3, widths1.Length);
+            Assert.Equal(3, widths2.Length);
+            Assert.True(widths1.Max() < widths2.Min(), string.Join(" ", widths1) + " / " + string.Join(" ", widths2));
         }
     }
 }
