@@ -209,6 +209,11 @@ namespace MilaTor.Tests
             dual.Printer1.Initialize();
             dual.Printer2.Initialize();
             int since = OPOSPOSPrinter.Journal.Length;
+            dual.Printer2.PrintText("Kasse 2", 42);
+            WaitFor(since, "IxnenorPOSPrinter2 bitmap");
+            Assert.DoesNotContain(Since(since), e => e.StartsWith("IxnenorPOSPrinter1"));
+
+            since = OPOSPOSPrinter.Journal.Length;
             for (int k = 0; k < 3; k++)
             {
                 dual.Printer1.PrintText("1", 42);
