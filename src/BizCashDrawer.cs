@@ -100,9 +100,9 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// Runs Open, ClaimDevice and DeviceEnabled in that order, stopping at the first nonzero
-        /// ResultCode and returning it. IsInit becomes true only when every step succeeds. Returns
-        /// 254 if any step throws.
+        /// Closes a device opened before, then runs Open, ClaimDevice and DeviceEnabled in that
+        /// order, stopping at the first nonzero ResultCode and returning it; LastResult holds the
+        /// same. IsInit becomes true only when every step succeeds. Returns 254 if any step throws.
         /// </summary>
         public int Initialize()
         {
@@ -110,9 +110,11 @@ namespace Ixnenor.NORMELOR.MilaTor
 
             try
             {
+                if (_cashDrawer != null)
+                {
+                    Dispose();
+                }
                 _cashDrawer = new OPOSCashDrawerClass();
-                // _lastRes holds only the Open result, so LastResult stays 0 even when the claim
-                // or enable fails afterwards.
                 _lastRes = _cashDrawer.Open(DEVICE_NAME);
 
                 _sysInfo = "Open CashDrawer Logical Object:" + _cashDrawer.ResultCode.ToString() + "\n";
@@ -145,6 +147,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 // Enabling goes through a property setter with no return value, so success is read
                 // from ResultCode.
                 _cashDrawer.DeviceEnabled = true;
+                _lastRes = _cashDrawer.ResultCode;
 
                 _sysInfo += "Enable CashDrawer:" + _cashDrawer.ResultCode.ToString() + "\n";
 
@@ -166,6 +169,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _logManager.WriteLog(LogManager.LogFile.CashDrawer, "Init Cashdrawer:" + e.Message + "\n");
                 }
+                _lastRes = nRet;
 
                 return nRet;
             }
@@ -267,8 +271,8 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// Tears down in reverse order: disable, release, close. It stops at the first nonzero
-        /// ResultCode, so a failed release leaves the device open.
+        /// Tears down in reverse order: disable, release, close. At the first nonzero ResultCode it
+        /// closes the device at once, which also releases it.
         /// </summary>
         public void Dispose()
         {
@@ -284,6 +288,7 @@ namespace Ixnenor.NORMELOR.MilaTor
 
                 if (_cashDrawer.ResultCode != 0)
                 {
+                    _lastRes = _cashDrawer.Close();
                     return;
                 }
                 _cashDrawer.ReleaseDevice();
@@ -296,10 +301,9 @@ namespace Ixnenor.NORMELOR.MilaTor
 
                 if (_cashDrawer.ResultCode != 0)
                 {
+                    _lastRes = _cashDrawer.Close();
                     return;
                 }
-                // _lastRes is set only when the close is reached; an earlier return leaves the
-                // previous value.
                 _lastRes = _cashDrawer.Close();
 
                 _sysInfo += "Close CashDrawer:"+_lastRes+"\n";

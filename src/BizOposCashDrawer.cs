@@ -18,8 +18,8 @@ namespace Ixnenor.NORMELOR.MilaTor
             _bCashDrawer = false;
             _cashDrawer = BizCashDrawer.GetInstance();
 
-            // Success is judged from LastResult, which is the Open result only. A failed claim or
-            // enable still sets _bCashDrawer.
+            // Success is judged from LastResult, the result of the step that stopped Initialize
+            // or of the last one.
             _cashDrawer.Initialize();
 
             if (_cashDrawer.LastResult == 0)
