@@ -123,18 +123,36 @@ namespace Ixnenor.NORMELOR.MilaTor
                 Thread.Sleep(100);
                 return;
             }
-            printingTicket = printList[0];
-            // An entry is removed after ProcessPrint returns. An empty entry is removed without
-            // printing. If the last device result is nonzero, the entry stays at the head of the
-            // queue and is checked again on the next pass.
+            // The caller's thread adds to printList while this loop reads and removes its head,
+            // so both lock it.
+            lock (printList)
+            {
+                printingTicket = printList[0];
+            }
+            // An entry is removed after ProcessPrint returns, or after it throws, which is logged.
+            // An empty entry is removed without printing. If the last device result is nonzero,
+            // the entry stays at the head of the queue and is checked again on the next pass.
             if (printingTicket.MyPrintText != "" & _lastRes == 0)
             {
-                ProcessPrint(printingTicket.MyPrintText, printingTicket.MyPrintAligment);
-                printList.RemoveAt(0);
+                try
+                {
+                    ProcessPrint(printingTicket.MyPrintText, printingTicket.MyPrintAligment);
+                }
+                catch (Exception E)
+                {
+                    _logManager.WriteLog(LogManager.LogFile.Printer, E.ToString());
+                }
+                lock (printList)
+                {
+                    printList.RemoveAt(0);
+                }
             }
             else if (printingTicket.MyPrintText == "")
             {
-                printList.RemoveAt(0);
+                lock (printList)
+                {
+                    printList.RemoveAt(0);
+                }
             }
         }
         /// <summary>
@@ -215,14 +233,19 @@ namespace Ixnenor.NORMELOR.MilaTor
                     _logManager.WriteLog(LogManager.LogFile.Printer, "Begin init...");
                 }
                 // _printer and _preText stay null until this runs. Every member that uses them,
-                // except DeviceEnabled and GetPrePrinterBuffer, needs Initialize first.
+                // except DeviceEnabled and GetPrePrinterBuffer, needs Initialize first. A device
+                // opened before is closed first.
+                if (_printer != null)
+                {
+                    Dispose();
+                }
                 _printer = new OPOSPOSPrinter();
                 _preText = new StringBuilder();
 
                 _fontSize = 37;
                 // The order Open, ClaimDevice (1000 ms timeout), then enable is required. On a
                 // failed step the method returns with _sysInfo holding the result codes, and the
-                // device is not enabled.
+                // device is not enabled. LastResult holds the result of the last step run.
                 _lastRes = _printer.Open(PRINTER);
                 _sysInfo = "Open Printer:" + _printer.ResultCode.ToString() + "\n";
                 if (_printer.ResultCode != (int)OPOSPOSPrinterConstants.OPOS_SUCCESS)
@@ -253,6 +276,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     _logManager.WriteLog(LogManager.LogFile.Printer, "End init, time: m: " + tSpan.Minutes.ToString() + "s: " + tSpan.TotalSeconds.ToString() + "\n");
                 }
                 _printer.DeviceEnabled = true;
+                _lastRes = _printer.ResultCode;
             }
             catch (Exception e)
             {
@@ -260,6 +284,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _logManager.WriteLog(LogManager.LogFile.Printer, "InitPrinter:" + e.Message + "\n");
                 }
+                _lastRes = BizScale.BIZ_OPOS_EXCEPTION;
             }
 
         }
@@ -303,8 +328,9 @@ namespace Ixnenor.NORMELOR.MilaTor
         {
             try
             {
-                // Disable, release, then close. If release fails the device is left open. If
-                // Initialize never ran, the null _printer's exception is caught and logged.
+                // Disable, release, then close. If release fails the device is closed at once, which
+                // also releases it. If Initialize never ran, the null _printer's exception is caught
+                // and logged.
                 _printer.DeviceEnabled = false;
                 _sysInfo = "Diable Printer:" + _printer.ResultCode.ToString() + "\n";
                 _printer.ReleaseDevice();
@@ -315,6 +341,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     {
                         _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
                     }
+                    _lastRes = _printer.Close();
                     return;
                 }
 
@@ -425,16 +452,16 @@ namespace Ixnenor.NORMELOR.MilaTor
                     _fontSize = FontSize;
                 }
                 string str = ConvertBytePointerToString(pByte);
-                // Everything after the last '\n' is dropped, then everything after the last '\r'.
-                // For example, "A\r\nB\r\n" becomes "A\r\nB\r" and then "A\r\nB", while "A\nB"
-                // becomes "A". A separator at index 0 is not cut.
+                // A trailing '\n' is dropped, then a trailing '\r'. For example, "A\r\nB\r\n" becomes
+                // "A\r\nB\r" and then "A\r\nB", while "A\nB" stays as it is. A separator at index 0
+                // is not cut.
                 int iPostion = str.LastIndexOf("\n");
-                if (iPostion > 0)
+                if (iPostion > 0 && iPostion == str.Length - 1)
                 {
                     str = str.Substring(0, iPostion);
                 }
                 iPostion = str.LastIndexOf("\r");
-                if (iPostion > 0)
+                if (iPostion > 0 && iPostion == str.Length - 1)
                 {
                     str = str.Substring(0, iPostion);
                 }
@@ -569,7 +596,10 @@ namespace Ixnenor.NORMELOR.MilaTor
                 TicketPrintParameters aPrintParameters = new TicketPrintParameters();
                 aPrintParameters.MyPrintText = PrintText;
                 aPrintParameters.MyPrintAligment = TicketAligment;
-                printList.Add(aPrintParameters);
+                lock (printList)
+                {
+                    printList.Add(aPrintParameters);
+                }
                 return 0;
 
             }
@@ -586,7 +616,10 @@ namespace Ixnenor.NORMELOR.MilaTor
                 TicketPrintParameters aPrintParameters = new TicketPrintParameters();
                 aPrintParameters.MyPrintText = PrintedText;
                 aPrintParameters.MyPrintAligment = PrintAligment;
-                printList.Add(aPrintParameters);
+                lock (printList)
+                {
+                    printList.Add(aPrintParameters);
+                }
                 return 0;
 
             }

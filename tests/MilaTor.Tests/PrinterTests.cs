@@ -107,8 +107,15 @@ namespace MilaTor.Tests
                 Assert.Equal(0, printer.PrintText(text, 42));
             }
             Assert.Equal("Brezel" + Environment.NewLine, printer.GetPrePrinterBuffer());
+            fixed (byte* text = Encoding.Default.GetBytes("Summe\r\n1,02\0"))
+            {
+                printer.PrintText(text, 42);
+            }
+            Assert.Equal("Brezel" + Environment.NewLine + "Summe\r\n1,02" + Environment.NewLine, printer.GetPrePrinterBuffer());
             printer.ClearPrePrintBuffer();
             Assert.Equal("", printer.GetPrePrinterBuffer());
+            // A ticket that fails to print leaves the queue, so the next one still prints.
+            printer.KHPrintText(null, BizPrinter.Aligenment.LEFT);
             Assert.Equal(0, printer.KHPrintText("Summe", BizPrinter.Aligenment.RIGHT));
             WaitFor(since + 1, "IxnenorPOSPrinter1 bitmap");
         }
