@@ -172,9 +172,8 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     if (_logEnable)
                     {
-                        // InnerException may be null, which would throw a second exception from
-                        // inside this catch.
-                        _logManager.WriteLog(LogManager.LogFile.Scale, "LiveWeight:" + ex.InnerException.Message);
+                        // The inner exception's message when there is one, else the exception's own.
+                        _logManager.WriteLog(LogManager.LogFile.Scale, "LiveWeight:" + (ex.InnerException ?? ex).Message);
                     }
                     return BIZ_OPOS_EXCEPTION;
                 }
@@ -198,7 +197,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     if (_logEnable)
                     {
-                        _logManager.WriteLog(LogManager.LogFile.Scale, "Set tare:" + ex.InnerException.Message);
+                        _logManager.WriteLog(LogManager.LogFile.Scale, "Set tare:" + (ex.InnerException ?? ex).Message);
                     }
                 }
             }
@@ -224,8 +223,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 
         /// <summary>
         /// Order matters: Open, then Claim, then enable, then DirectIO 17, then DirectIO 18 with
-        /// the price mode. A failed Open returns early with IsInit still false; a failed Claim is
-        /// only logged and the steps go on.
+        /// the price mode. A device opened before is closed first. A failed Open or Claim returns
+        /// early with IsInit still false.
         /// </summary>
         public void Initilize()
         {
@@ -235,6 +234,10 @@ namespace Ixnenor.NORMELOR.MilaTor
                 if (_logEnable)
                 {
                     _logManager.WriteLog(LogManager.LogFile.Scale, "Begin init...");
+                }
+                if (_scale != null)
+                {
+                    Dispose();
                 }
                 _scale = new POS.Devices.OPOSScaleClass();
                 _lastRes = _scale.Open(DEVICE_NAME);
@@ -256,6 +259,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     {
                         _logManager.WriteLog(LogManager.LogFile.Scale, _sysInfo);
                     }
+                    return;
                 }
                 _scale.DeviceEnabled = true;
                 string Data = "";
@@ -415,8 +419,9 @@ namespace Ixnenor.NORMELOR.MilaTor
             string barData = GetCurrentScaleStatus();
             decimal value = 0.00M;
             string[] info = barData.Split('|');
-            // Example: NET_WEIGHT (3) needs at least 4 fields.
-            if ((int)idx + 1 <= info.Length)
+            // Example: NET_WEIGHT (3) needs at least 4 fields. An empty field, as in the empty
+            // string of an under- or overflow, counts as missing.
+            if ((int)idx + 1 <= info.Length && info[(int)idx] != "")
             {
                 value = Convert.ToDecimal(info[(int)idx]);
             }

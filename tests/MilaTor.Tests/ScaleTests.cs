@@ -90,6 +90,8 @@ namespace MilaTor.Tests
             scale.ZeroScale();
             OPOSScaleClass.Platter = 0;
             Assert.Equal(2, scale.GetCurrentScaleState());
+            Assert.True(scale.IsWeightStable());
+            Assert.False(scale.IsWeightZero());
         }
 
         [Fact]
