@@ -55,6 +55,8 @@ namespace Ixnenor.NORMELOR.MilaTor
                     g.Clear(Color.White);
                     g.DrawImage(initImage, new System.Drawing.Rectangle(0, 0, maxWidth, maxHeight), new System.Drawing.Rectangle(0, 0, initImage.Width, initImage.Height), GraphicsUnit.Pixel);
                     newImage.Save(fileSaveUrl, ImageFormat.Jpeg);
+                    g.Dispose();
+                    newImage.Dispose();
                 }
                 else
                 {
