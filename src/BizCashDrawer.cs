@@ -193,8 +193,8 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// Skips OpenDrawer when the drawer already reports open. Returns ResultCodeExtended rather
-        /// than ResultCode, and 254 on an exception.
+        /// Skips OpenDrawer when the drawer already reports open. Returns ResultCodeExtended when
+        /// there is one, else ResultCode, and 254 on an exception.
         /// </summary>
         public int OpenDrawer()
         {
@@ -220,7 +220,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     _logManager.WriteLog(LogManager.LogFile.CashDrawer, _sysInfo);
                 }
 
-                return _cashDrawer.ResultCodeExtended;
+                return _cashDrawer.ResultCodeExtended != 0 ? _cashDrawer.ResultCodeExtended : _cashDrawer.ResultCode;
             }
             catch (Exception e)
             {
@@ -272,12 +272,13 @@ namespace Ixnenor.NORMELOR.MilaTor
 
         /// <summary>
         /// Tears down in reverse order: disable, release, close. At the first nonzero ResultCode it
-        /// closes the device at once, which also releases it.
+        /// closes the device at once, which also releases it. IsInit is false afterwards.
         /// </summary>
         public void Dispose()
         {
             try
             {
+                _bInit = false;
                 _cashDrawer.DeviceEnabled = false;
                 _sysInfo = "Disable CashDrawer:"+_cashDrawer.ResultCode+"\n";
 
