@@ -280,11 +280,11 @@ namespace Ixnenor.NORMELOR.MilaTor
             }
             catch (Exception e)
             {
+                _lastRes = BizScale.BIZ_OPOS_EXCEPTION;
                 if (_logEnable)
                 {
                     _logManager.WriteLog(LogManager.LogFile.Printer, "InitPrinter:" + e.Message + "\n");
                 }
-                _lastRes = BizScale.BIZ_OPOS_EXCEPTION;
             }
 
         }
@@ -654,6 +654,8 @@ namespace Ixnenor.NORMELOR.MilaTor
                 // its own names for every ticket.
                 string strFilePath = Environment.CurrentDirectory + "\\print" + PRINTER + "_" + i.ToString() + ".jpg";
                 aPrintBitmaps[i].Save(strFilePath);
+                aPrintBitmaps[i].Dispose();
+                f.Dispose();
                 PrintBitmap(strFilePath, TicketAligment);
                 strtoPrint = "";
             }
@@ -1102,10 +1104,14 @@ namespace Ixnenor.NORMELOR.MilaTor
                             _sysInfo = "Field #" + s + ":" + _sysInfo;
                             _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
                         }
+                        if (_printer.ResultCode != (int)OPOSPOSPrinterConstants.OPOS_SUCCESS)
+                        {
+                            break;
+                        }
                     }
 
-                    // This checks the ResultCode left by the last field's PrintNormal only. The
-                    // page is printed only if that call succeeded.
+                    // The loop stops at the first field whose PrintNormal failed, so the page is
+                    // printed only if every field succeeded.
                     if (_printer.ResultCode != (int)OPOSPOSPrinterConstants.OPOS_SUCCESS)
                     {
                         if (_logEnable)
@@ -1285,6 +1291,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 int height = (int)size.Height + 1;
 
                 rect = new Rectangle(0, 0, width, height);
+                g.Dispose();
                 bmp.Dispose();
 
                 bmp = new Bitmap(width, height);
@@ -1298,9 +1305,14 @@ namespace Ixnenor.NORMELOR.MilaTor
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
             // A new Bitmap starts transparent, so the background is painted before the text is
             // drawn.
-            g.FillRectangle(new SolidBrush(backColor), rect);
+            using (SolidBrush backBrush = new SolidBrush(backColor))
+            {
+                g.FillRectangle(backBrush, rect);
+            }
 
             g.DrawString(text, font, Brushes.Black, rect, format);
+            g.Dispose();
+            format.Dispose();
 
             return bmp;
         }
