@@ -400,36 +400,36 @@ namespace Ixnenor.NORMELOR.MilaTor
         public void PrintRecLineChars(int fid, int num)
         {
             int io = 0;
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, (char)0x1b + "|" + fid + "fT");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, (char)0x1b + "|0sC");
+            io = _printer.PrintNormal(0, (char)0x1b + "|" + fid + "fT");
+            io = _printer.PrintNormal(0, (char)0x1b + "|0sC");
             // The device may adjust RecLineChars, so the value is read back and printed to show
             // the actual count.
             _printer.RecLineChars = num;
             int i = _printer.RecLineChars;
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, "\r\n" + "\r\n");
+            io = _printer.PrintNormal(0, "\r\n" + "\r\n");
             // Debug.Assert only runs in debug builds, so release builds ignore these return
             // values.
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, (char)0x1b + "|cA" + (char)0x1b + "|4C" + "Kundenbeleg" + "\r\n");
+            io = _printer.PrintNormal(0, (char)0x1b + "|cA" + (char)0x1b + "|4C" + "Kundenbeleg" + "\r\n");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, (char)0x1b + "|cA" + (char)0x1b + "|4C" + "" + "\r\n");
+            io = _printer.PrintNormal(0, (char)0x1b + "|cA" + (char)0x1b + "|4C" + "" + "\r\n");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, "\r\n" + "\r\n");
+            io = _printer.PrintNormal(0, "\r\n" + "\r\n");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, " Menge        Artikel        Preis  " + "\r\n");
+            io = _printer.PrintNormal(0, " Menge        Artikel        Preis  " + "\r\n");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, "----RecLineChars = " + i + "------------");
+            io = _printer.PrintNormal(0, "----RecLineChars = " + i + "------------");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, "     1 Stc 重量重量          \r\n      0,30 € / Stck         0,30 € B\r\n     1 Stc Laugenbrezel             \r\n      1,02 € / Stck         1,02 € B\r\n     1 Stc Croissant                \r\n      0,82 € / Stck         0,82 € B\r\n     1 Stc Kassler 1000G            \r\n      3,40 € / Stck         3,40 € B\r\n     1 Stc Bauernbrot               \r\n      2,82 € / Stck         2,82 € B\r\n     1 Stc Eiskruste                \r\n      2,60 € / Stck         2,60 € B\r\n    10 Stc Brötchen normal          \r\n      2,50 € / 10 Stck      2,50 € B\r\n------------------------------------\r\nPosten: 7\r\n");
+            io = _printer.PrintNormal(0, "     1 Stc 重量重量          \r\n      0,30 € / Stck         0,30 € B\r\n     1 Stc Laugenbrezel             \r\n      1,02 € / Stck         1,02 € B\r\n     1 Stc Croissant                \r\n      0,82 € / Stck         0,82 € B\r\n     1 Stc Kassler 1000G            \r\n      3,40 € / Stck         3,40 € B\r\n     1 Stc Bauernbrot               \r\n      2,82 € / Stck         2,82 € B\r\n     1 Stc Eiskruste                \r\n      2,60 € / Stck         2,60 € B\r\n    10 Stc Brötchen normal          \r\n      2,50 € / 10 Stck      2,50 € B\r\n------------------------------------\r\nPosten: 7\r\n");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, (char)0x1b + "|59fT");
+            io = _printer.PrintNormal(0, (char)0x1b + "|59fT");
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
             _printer.RecLineChars = num + 4;
             i = _printer.RecLineChars;
             // ESC|rA right-aligns, ESC|bC makes text bold and ESC|4C selects double size.
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, (char)0x1b + "|rA" + (char)0x1b + "|bC" + (char)0x1b + "|4C" + "金额:  13,46 €" + "\r\n" + "RecLineChars = " + i);
+            io = _printer.PrintNormal(0, (char)0x1b + "|rA" + (char)0x1b + "|bC" + (char)0x1b + "|4C" + "金额:  13,46 €" + "\r\n" + "RecLineChars = " + i);
             System.Diagnostics.Debug.Assert(io == 0, "Checking Return Values");
-            io = (_printer as OPOSPOSPrinter).PrintNormal(0, "\r\n" + "Gegeben      20,00 € Bar            \r\n重量        6,54 € Bar            \r\n\r\n           MwSt    BRUTTO  NETTO \r\nB  7%      0,88 €  13,46   12,58 \r\n\r\nEs bediente Sie: Herr Muster\r\n03.12.2014 19:41:43\r\nFilialnr. VT  Kassennr. CW2.2\r\nRechnungsnr.: 201412030003CW2.2\r\n\r\n\r\n\r\n\r\n\r\n\r\n\r\n\r\n");
+            io = _printer.PrintNormal(0, "\r\n" + "Gegeben      20,00 € Bar            \r\n重量        6,54 € Bar            \r\n\r\n           MwSt    BRUTTO  NETTO \r\nB  7%      0,88 €  13,46   12,58 \r\n\r\nEs bediente Sie: Herr Muster\r\n03.12.2014 19:41:43\r\nFilialnr. VT  Kassennr. CW2.2\r\nRechnungsnr.: 201412030003CW2.2\r\n\r\n\r\n\r\n\r\n\r\n\r\n\r\n\r\n");
         }
 
         public unsafe int PrintText(byte* pByte, int FontSize)
@@ -469,7 +469,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 // -1 for a null pointer and 0 otherwise.
                 _preText.Append(str + Environment.NewLine);
 
-                _sysInfo = "CSharp PrintText():  " + str.ToString();
+                _sysInfo = "CSharp PrintText():  " + str;
                 if (_logEnable)
                 {
                     _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
@@ -506,9 +506,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     bytDummy[x] = (System.Byte)obj[x];
                 }
-                string sResult = Encoding.Default.GetString(bytDummy);
-                str = sResult;
-                return sResult;
+                return Encoding.Default.GetString(bytDummy);
             }
         }
 
@@ -542,7 +540,6 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _fontSize = FontSize;
                 }
-                _fontSize = FontSize;
 
                 // Lines are ended with "\n" here, but with Environment.NewLine ("\r\n" on Windows)
                 // in PrintText.
@@ -726,7 +723,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         public void PrintBitmap(string filePath, Aligenment aligenment)
         {
             // Right alignment is the fallback for values outside the three enum members.
-            OPOSPOSPrinterConstants iAlign = OPOSPOSPrinterConstants.PTR_BM_RIGHT; ;
+            OPOSPOSPrinterConstants iAlign = OPOSPOSPrinterConstants.PTR_BM_RIGHT;
             switch (aligenment)
             {
                 case Aligenment.RIGHT:
@@ -817,7 +814,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         {
             // Builds the font-select escape, e.g. GetPrefix(45) gives ESC + "|45fT". This is the
             // same form PrintLabel uses for the product name.
-            string strTmp1 = Convert.ToChar(27).ToString() + @"|{0}" + Convert.ToChar('f').ToString() + Convert.ToChar('T').ToString();
+            string strTmp1 = Convert.ToChar(27).ToString() + @"|{0}fT";
             return string.Format(strTmp1, iFont);
         }
 
@@ -903,11 +900,10 @@ namespace Ixnenor.NORMELOR.MilaTor
         {
             try
             {
-                int type = pType;
-                int io = type;
+                int io = pType;
                 string strIo = "";
                 _lastRes = _printer.DirectIO(49, ref io, ref strIo);
-                _sysInfo = "Paper type: " + pType.ToString() + "  " + type + " Result: " + _printer.ResultCode.ToString() + "\n";
+                _sysInfo = "Paper type: " + pType.ToString() + "  " + pType + " Result: " + _printer.ResultCode.ToString() + "\n";
                 if (_logEnable)
                 {
                     _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
@@ -981,8 +977,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         public void SetLabelLayout(string lable_layout_xml)
         {
             int io = 0;
-            string strIo = "";
-             strIo = lable_layout_xml;
+            string strIo = lable_layout_xml;
             // The layout goes to the device through strIo; PrintImageOnLabel passes a file name
             // here. Only on success does the second DirectIO return the layout's field IDs in
             // strIo as a comma-separated list, and that list becomes _elements.
@@ -1025,7 +1020,6 @@ namespace Ixnenor.NORMELOR.MilaTor
             char esc = Convert.ToChar(27);
             if (_logEnable)
             {
-                _sysInfo = "";
                 _sysInfo = "Print Label begin:";
                 _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
             }
@@ -1128,7 +1122,6 @@ namespace Ixnenor.NORMELOR.MilaTor
                     }
                     if (_logEnable)
                     {
-                        _sysInfo = "";
                         _sysInfo = "Print Label End.";
                         _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
                     }
@@ -1182,8 +1175,6 @@ namespace Ixnenor.NORMELOR.MilaTor
         internal void PrintBLD()
         {
             _sysInfo = "";
-            byte[] gcd = { 0x1b };
-            string command = Encoding.ASCII.GetString(gcd);
             char esc = Convert.ToChar(27);
             // Fields 51 and 227 receive ESC|1B, which prints bitmap number 1, the slot SetBitMap
             // fills. Every other field ID is skipped and recorded in _sysInfo. The page is printed
@@ -1227,7 +1218,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         internal void Test()
         {
             _printer.CutPaper(20);
-            _printer.PrintBarCode((int)OPOSPOSPrinterConstants.PTR_S_RECEIPT, "示例公司测试部", Convert.ToInt16(OPOSPOSPrinterConstants.PTR_BCS_QRCODE), 20, 20, Convert.ToInt16(OPOSPOSPrinterConstants.PTR_BC_CENTER), Convert.ToInt16(OPOSPOSPrinterConstants.PTR_BC_TEXT_BELOW));
+            _printer.PrintBarCode((int)OPOSPOSPrinterConstants.PTR_S_RECEIPT, "示例公司测试部", (int)OPOSPOSPrinterConstants.PTR_BCS_QRCODE, 20, 20, (int)OPOSPOSPrinterConstants.PTR_BC_CENTER, (int)OPOSPOSPrinterConstants.PTR_BC_TEXT_BELOW);
             _printer.PageModePrint((int)OPOSPOSPrinterConstants.PTR_PM_PAGE_MODE);
 
 
@@ -1255,13 +1246,12 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
         internal int GetMaxDotsPerLine()
         {
-            int io = 0;
             string strIO = "";
             int iResult = 0;
             // The value comes back as decimal text in strIO. Empty or non-numeric text throws
             // FormatException.
             _printer.DirectIO(3, ref iResult, ref strIO);
-            return io = Convert.ToInt32(strIO);
+            return Convert.ToInt32(strIO);
         }
 
         //调用函数，作图
