@@ -91,7 +91,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         private string printedText = "";
         private string printedText2;
 
-        private int iTMP = 0;
+        private int bitmapFileNumber = 0;
         private bool isPrinting = false;
 
         /// <summary>
@@ -737,9 +737,9 @@ namespace Ixnenor.NORMELOR.MilaTor
                 if (File.Exists(filePath))
                 {
                     // The image is re-encoded through System.Drawing into a file under
-                    // C:\ProgramData named after PRINTER and iTMP. iTMP stays 0 in this class, so
-                    // every call overwrites the same file of this printer.
-                    string strFilePath = @"C:\ProgramData\" + PRINTER + "_" + iTMP + ".jpg";
+                    // C:\ProgramData named after PRINTER and bitmapFileNumber, which stays 0 in this
+                    // class, so every call overwrites the same file of this printer.
+                    string strFilePath = @"C:\ProgramData\" + PRINTER + "_" + bitmapFileNumber + ".jpg";
                     using (Bitmap aFileBitmap = new Bitmap(filePath))
                     {
                         aFileBitmap.Save(strFilePath);
@@ -844,11 +844,11 @@ namespace Ixnenor.NORMELOR.MilaTor
             try
             {
                 // Values other than 1 and 2 are ignored.
-                if (printerMode == 1)
+                if (printerMode == (int)PrinterMode.TICKET)
                 {
                     SetPrinterMode(PrinterMode.TICKET);
                 }
-                else if (printerMode == 2)
+                else if (printerMode == (int)PrinterMode.LABLE)
                 {
                     SetPrinterMode(PrinterMode.LABLE);
                 }
