@@ -66,7 +66,7 @@ namespace Ixnenor.NORMELOR.MilaTor
 
         public int GetCurrentScaleState()
         {
-            return (int)_scale.GetCurrentScaleState();
+            return _scale.GetCurrentScaleState();
         }
 
         public bool IsWeightStable()
@@ -103,7 +103,7 @@ namespace Ixnenor.NORMELOR.MilaTor
 
         public int GetLastResult()
         {
-            return (int)_scale.LastResult;
+            return _scale.LastResult;
         }
 
         /// <summary>

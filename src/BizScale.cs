@@ -31,7 +31,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         public const int WEIGHT_OVERFLOW = 10024;
 
         /// <summary>
-        /// Same -999 that the weight readers hard-code for an underload.
+        /// The weight, -999, that the weight readers give for an underload.
         /// </summary>
         public static readonly decimal UNDERLOAD_INFO_VALUE = -999;
 
@@ -343,12 +343,12 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
         public int ReadWeight()
         {
-            int resultCode = 0;
-            _lastRes = _scale.ReadWeight(out resultCode, 5000);
-            _sysInfo = "ReadWeight: " + _scale.ResultCode.ToString() + "Weight:" + resultCode.ToString();
+            int weight;
+            _lastRes = _scale.ReadWeight(out weight, 5000);
+            _sysInfo = "ReadWeight: " + _scale.ResultCode.ToString() + "Weight:" + weight.ToString();
             if (_lastRes == 0)
             {
-                return resultCode;
+                return weight;
             }
             else
             {
@@ -456,8 +456,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _logManager.WriteLog(LogManager.LogFile.Scale, "Begin GetCurrentWeight...");
                 }
-                decimal returnValue = 0.000M;
-                returnValue = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.NET_WEIGHT);
+                decimal returnValue = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.NET_WEIGHT);
 
                 if (_logEnable)
                 {
@@ -483,8 +482,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// <returns></returns>
         public Decimal GetCurrentWeightUnit()
         {
-            decimal returnValue = 0.000M;
-            returnValue = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.WEIGHT_UNIT);
+            decimal returnValue = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.WEIGHT_UNIT);
 
             if (_logEnable)
             {
@@ -503,8 +501,7 @@ namespace Ixnenor.NORMELOR.MilaTor
             {
                 _logManager.WriteLog(LogManager.LogFile.Scale, "Begin GetCurrentTare...");
             }
-            decimal returnValue = 0.000M;
-            returnValue = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.TARE);
+            decimal returnValue = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.TARE);
 
             if (_logEnable)
             {
@@ -534,7 +531,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 if (WEIGHT_UNDERFLOW == _scale.ResultCodeExtended)
                 {
                     _state = 2;
-                    _weight = -999; //UNDERLOAD_INFO_VALUE = -999
+                    _weight = (double)UNDERLOAD_INFO_VALUE;
                 }
                 else if (WEIGHT_OVERFLOW == _scale.ResultCodeExtended)
                 {
@@ -545,7 +542,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 else
                 {
                     string[] info = Data.Split('|');
-                    _weight = Convert.ToDouble(info[3]);
+                    _weight = Convert.ToDouble(info[(int)ScaleCurrentStatusIndex.NET_WEIGHT]);
                     if (_weight == _weightPrevious)
                     {
                         if (_weight == 0.0D)
@@ -572,7 +569,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     {
                         stableCount = 0;
                         _weightPrevious = _weight;
-                        _state = Convert.ToInt32(info[0]);
+                        _state = Convert.ToInt32(info[(int)ScaleCurrentStatusIndex.STATE]);
                     }
                 }
                 // Updated on every path so the next call compares against this reading.
@@ -585,8 +582,8 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _logManager.WriteLog(LogManager.LogFile.Scale, "GetCurrentWeightAndState: " + ex.Message + "\n");
                 }
-                _state = 254;
-                _weight = 254.0D;
+                _state = BIZ_OPOS_EXCEPTION;
+                _weight = BIZ_OPOS_EXCEPTION;
                 _weightPrevious = _weight;
                 return _state;
             }
@@ -646,7 +643,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 if (WEIGHT_UNDERFLOW == _scale.ResultCodeExtended)
                 {
                     *state = 2;
-                    *weight = -999; //UNDERLOAD_INFO_VALUE = -999
+                    *weight = (double)UNDERLOAD_INFO_VALUE;
                 }
                 else if (WEIGHT_OVERFLOW == _scale.ResultCodeExtended)
                 {
@@ -657,7 +654,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 else
                 {
                     string[] info = Data.Split('|');
-                    *weight = Convert.ToDouble(info[3]);
+                    *weight = Convert.ToDouble(info[(int)ScaleCurrentStatusIndex.NET_WEIGHT]);
                     // _weight is only replaced when the reading changes.
                     if (_weight == *weight)
                     {
@@ -684,7 +681,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     {
                         stableCount = 0;
                         _weight = *weight;
-                        *state = Convert.ToInt32(info[0]);
+                        *state = Convert.ToInt32(info[(int)ScaleCurrentStatusIndex.STATE]);
                     }
                 }
             }
@@ -694,8 +691,8 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _logManager.WriteLog(LogManager.LogFile.Scale, "GetCurrentWeightAndState: " + ex.Message + "\n");
                 }
-                *state = 254;
-                *weight = 254.0D;
+                *state = BIZ_OPOS_EXCEPTION;
+                *weight = BIZ_OPOS_EXCEPTION;
             }
         }
 
@@ -713,7 +710,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 if (_scale.ResultCodeExtended == WEIGHT_UNDERFLOW)
                 {
                     state = 2;
-                    weight = -999; //UNDERLOAD_INFO_VALUE = -999
+                    weight = (double)UNDERLOAD_INFO_VALUE;
                 }
                 else if (_scale.ResultCodeExtended == WEIGHT_OVERFLOW)
                 {
@@ -723,7 +720,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                 else
                 {
                     string[] info = Data.Split('|');
-                    weight = Convert.ToDouble(info[3]);
+                    weight = Convert.ToDouble(info[(int)ScaleCurrentStatusIndex.NET_WEIGHT]);
                     if (weight == _weight)
                     {
                         if (weight == 0.0D)
@@ -738,7 +735,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                     else
                     {
                         _weight = weight;
-                        state = Convert.ToInt32(info[0]);
+                        state = Convert.ToInt32(info[(int)ScaleCurrentStatusIndex.STATE]);
                     }
                 }
             }
@@ -748,8 +745,8 @@ namespace Ixnenor.NORMELOR.MilaTor
                 {
                     _logManager.WriteLog(LogManager.LogFile.Scale, "GetCurrentWeightAndState: " + ex.Message + "\n");
                 }
-                state = 254;
-                weight = 254.0D;
+                state = BIZ_OPOS_EXCEPTION;
+                weight = BIZ_OPOS_EXCEPTION;
             }
         }      
 
