@@ -106,7 +106,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
         public int Initialize()
         {
-            int nRet = 254;
+            int nRet = BizScale.BIZ_OPOS_EXCEPTION;
 
             try
             {
@@ -198,7 +198,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
         public int OpenDrawer()
         {
-            int nRet = 254;
+            int nRet = BizScale.BIZ_OPOS_EXCEPTION;
 
             try
             {
