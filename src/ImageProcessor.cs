@@ -71,7 +71,7 @@ namespace Ixnenor.NORMELOR.MilaTor
                         cutImage = new Bitmap(initImage.Width, (int)Math.Floor(initImage.Width / new_size));
                         g = Graphics.FromImage(cutImage);
                         oriRect.X = 0;
-                        oriRect.Y = (int)Math.Floor((double)(initImage.Height - initImage.Width / new_size) / 2);
+                        oriRect.Y = (int)Math.Floor((initImage.Height - initImage.Width / new_size) / 2);
                         oriRect.Width = initImage.Width;
                         oriRect.Height = (int)Math.Floor(initImage.Width / new_size);
 
@@ -86,14 +86,14 @@ namespace Ixnenor.NORMELOR.MilaTor
                         // gives 500x500, starting at x=250.
                         cutImage = new Bitmap((int)Math.Floor(initImage.Height * new_size), initImage.Height);
                         g = Graphics.FromImage(cutImage);
-                        oriRect.X = (int)Math.Floor((double)(initImage.Width - initImage.Height * new_size) / 2);
+                        oriRect.X = (int)Math.Floor((initImage.Width - initImage.Height * new_size) / 2);
                         oriRect.Y = 0;
-                        oriRect.Width = (int)Math.Floor((double)initImage.Height * new_size);
+                        oriRect.Width = (int)Math.Floor(initImage.Height * new_size);
                         oriRect.Height = initImage.Height;
 
                         destRect.X = 0;
                         destRect.Y = 0;
-                        destRect.Width = (int)Math.Floor((double)initImage.Height * new_size);
+                        destRect.Width = (int)Math.Floor(initImage.Height * new_size);
                         destRect.Height = initImage.Height;
                     }
                     //init g
