@@ -90,7 +90,9 @@ namespace POS.Devices
             {
                 return ResultCode;
             }
-            if ((control == 2 || control == 3) && page != null)
+            OPOSPOSPrinterConstants mode = (OPOSPOSPrinterConstants)control;
+            if ((mode == OPOSPOSPrinterConstants.PTR_PM_PRINT_SAVE || mode == OPOSPOSPrinterConstants.PTR_PM_NORMAL)
+                && page != null)
             {
                 string text = string.Join(" | ", page);
                 foreach (KeyValuePair<int, string> bitmap in bitmaps)
@@ -99,7 +101,8 @@ namespace POS.Devices
                 }
                 Write("page: " + text);
             }
-            page = control == 1 || control == 2 ? new List<string>() : null;
+            page = mode == OPOSPOSPrinterConstants.PTR_PM_PAGE_MODE || mode == OPOSPOSPrinterConstants.PTR_PM_PRINT_SAVE
+                ? new List<string>() : null;
             return Done(Success);
         }
 

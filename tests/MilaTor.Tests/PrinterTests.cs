@@ -138,7 +138,7 @@ namespace MilaTor.Tests
             Assert.Equal(0, printer.GetLastResult());
 
             BizPrinter.GetInstance().PrintBitmap("no such picture.bmp", 0, 0);
-            Assert.Equal(109, printer.GetResultCode());
+            Assert.Equal(OposDevice.NoFile, printer.GetResultCode());
             Assert.NotEqual("", printer.ErrorString());
         }
 
@@ -157,7 +157,7 @@ namespace MilaTor.Tests
             Assert.Equal("IxnenorPOSPrinter1 page: ^[51;[bitmap 1: 200x100 " + picture + "]", Since(since).Single());
 
             printer.SetLabelPrintBLDXml("no such layout.xml");
-            Assert.Equal(111, printer.GetLastResult());
+            Assert.Equal(OposDevice.Failure, printer.GetLastResult());
         }
 
         [Fact]
@@ -206,7 +206,7 @@ namespace MilaTor.Tests
 
             printer.Close();
             Assert.Equal(0, printer.GetLastResult());
-            Assert.Equal(105, BizPrinter.GetInstance().SetReversingDistance());
+            Assert.Equal(OposDevice.Disabled, BizPrinter.GetInstance().SetReversingDistance());
         }
 
         [Fact]

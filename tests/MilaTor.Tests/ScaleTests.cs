@@ -34,7 +34,7 @@ namespace MilaTor.Tests
 
             OPOSScaleClass.Platter = 0;
             Assert.Equal(-9999, scale.ReadWeight());
-            Assert.Equal("112", scale.GetLastError());
+            Assert.Equal(OposDevice.Timeout.ToString(), scale.GetLastError());
             scale.Close();
             Assert.Equal(0, scale.GetLastResult());
         }
