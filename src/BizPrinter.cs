@@ -492,21 +492,20 @@ namespace Ixnenor.NORMELOR.MilaTor
             }
             else
             {
-                System.Collections.ArrayList obj;
-                obj = new System.Collections.ArrayList();
+                System.Collections.ArrayList byteList = new System.Collections.ArrayList();
                 // The pointer must address a zero-terminated byte buffer. Bytes up to the first 0
                 // are decoded with Encoding.Default, the system ANSI code page. A null pointer
                 // yields an empty string.
                 while (*pByte != 0)
                 {
-                    obj.Add(*(pByte++));
+                    byteList.Add(*(pByte++));
                 }
-                Byte[] bytDummy = new Byte[obj.Count];
-                for (int x = 0; x < obj.Count; x++)
+                Byte[] bytes = new Byte[byteList.Count];
+                for (int x = 0; x < byteList.Count; x++)
                 {
-                    bytDummy[x] = (System.Byte)obj[x];
+                    bytes[x] = (System.Byte)byteList[x];
                 }
-                return Encoding.Default.GetString(bytDummy);
+                return Encoding.Default.GetString(bytes);
             }
         }
 
@@ -814,8 +813,8 @@ namespace Ixnenor.NORMELOR.MilaTor
         {
             // Builds the font-select escape, e.g. GetPrefix(45) gives ESC + "|45fT". This is the
             // same form PrintLabel uses for the product name.
-            string strTmp1 = Convert.ToChar(27).ToString() + @"|{0}fT";
-            return string.Format(strTmp1, iFont);
+            string format = Convert.ToChar(27).ToString() + @"|{0}fT";
+            return string.Format(format, iFont);
         }
 
         public void SetPrinterMode(PrinterMode pMode)
